@@ -1,0 +1,7 @@
+namespace SmartProfiles
+{
+    public class ApiResponseUsage
+    {
+        public int update { get; set; }
+    }
+}
