@@ -1,0 +1,9 @@
+namespace BRITEZA.PlatformControl.Interface;
+
+public enum FeatureProbeState
+{
+    NotAvailable,
+    AvailableNow,
+    BlockedByState,
+    Error
+}

@@ -1,0 +1,7 @@
+namespace BRITEZA.PlatformControl.Interface;
+
+public interface IBatterySource
+{
+    double? TryGetBatteryCap();
+    double? TryGetDischargeRateW();
+}

@@ -1,0 +1,6 @@
+namespace BRITEZA.PlatformControl.Interface;
+
+public interface IDeviceManager
+{
+    string GetDetectedDevice();
+}

@@ -1,0 +1,6 @@
+namespace BRITEZA.PlatformControl.Interface;
+
+public interface ISystemBrowser
+{
+    void Open(string url);
+}

@@ -1,0 +1,1 @@
+namespace SmartProfilesServer; public static class Placeholder { public static void Main() {} }
