@@ -21,11 +21,11 @@ namespace BRITEZA.PlatformControl.Auth {
             var startRes = await _http.PostAsJsonAsync(K.v, new AuthStartRequest(K.w, K.x, null), ct);
             var startRaw = await startRes.Content.ReadAsStringAsync(ct);
             if (!startRes.IsSuccessStatusCode)
-                return new AuthResult(AuthResultKind.Failed, null, $"{K.y}{(int)startRes.StatusCode}{K.z}{startRes.ReasonPhrase}");
+                return new AuthResult(AuthResultKind.Error, null, $"{K.y}{(int)startRes.StatusCode}{K.z}{startRes.ReasonPhrase}");
             try {
                 var start = JsonSerializer.Deserialize<AuthStartResponse>(startRaw, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
                 if (start is null)
-                    return new AuthResult(AuthResultKind.Failed, null, K.AA);
+                    return new AuthResult(AuthResultKind.Error, null, K.AA);
                 var authUrl = start.AuthUrl;
                 if (UrlOpener != null)
                     await UrlOpener(authUrl);
@@ -35,7 +35,7 @@ namespace BRITEZA.PlatformControl.Auth {
                 var wait = TimeSpan.FromMilliseconds(Math.Clamp(start.PollAfterMs, 400, 2000));
                 while (!ct.IsCancellationRequested) {
                     if (DateTime.UtcNow > start.ExpiresAtUtc)
-                        return new AuthResult(AuthResultKind.PendingTimeout, null, K.PendingTimeoutMessage);
+                        return new AuthResult(AuthResultKind.TimedOut, null, K.PendingTimeoutMessage);
                     await Task.Delay(wait, ct);
                     var st = await _http.GetAsync(K.A + Uri.EscapeDataString(start.State), ct);
                     var text = await st.Content.ReadAsStringAsync(ct);
@@ -53,19 +53,19 @@ namespace BRITEZA.PlatformControl.Auth {
                         continue;
                     if (res.AuthStatus.Equals(K.f, StringComparison.OrdinalIgnoreCase)) {
                         if (string.IsNullOrWhiteSpace(res.AccessToken) || string.IsNullOrWhiteSpace(res.RefreshToken))
-                            return new AuthResult(AuthResultKind.Failed, null, K.S, res.AuthStatus);
+                            return new AuthResult(AuthResultKind.Error, null, K.S, res.AuthStatus);
                         return new AuthResult(AuthResultKind.Success, new AuthSession(res.AccessToken, res.RefreshToken, null));
                     }
                     if (res.AuthStatus.Equals(K.j, StringComparison.OrdinalIgnoreCase))
-                        return new AuthResult(AuthResultKind.Failed, null, res.Error, res.AuthStatus);
+                        return new AuthResult(AuthResultKind.Error, null, res.Error, res.AuthStatus);
                     if (res.AuthStatus.Equals(K.o, StringComparison.OrdinalIgnoreCase))
                         return new AuthResult(AuthResultKind.Expired, null, res.Error, res.AuthStatus);
-                    return new AuthResult(AuthResultKind.Failed, null, res.Error, res.AuthStatus);
+                    return new AuthResult(AuthResultKind.Error, null, res.Error, res.AuthStatus);
                 }
-                return new AuthResult(AuthResultKind.Failed, null, K.V);
+                return new AuthResult(AuthResultKind.Error, null, K.V);
             }
             catch (JsonException jex) {
-                return new AuthResult(AuthResultKind.Failed, null, K.Y + jex.Message + K.Z);
+                return new AuthResult(AuthResultKind.Error, null, K.Y + jex.Message + K.Z);
             }
         }
     }

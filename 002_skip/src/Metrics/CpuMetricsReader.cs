@@ -58,7 +58,7 @@ namespace BRITEZA.PlatformControl.Metrics
                              || ((smuTempSensor?.Value.GetValueOrDefault() ?? 0) > 0);
         }
 
-        public (float load, float avgMhz, float maxMhz) UpdateFast()
+        public (float Load, float Clock, float maxMhz) UpdateFast()
         {
             if (_cpu is null) return (0, 0, 0);
 
@@ -78,7 +78,7 @@ namespace BRITEZA.PlatformControl.Metrics
             return (load, avgMhz, maxMhz);
         }
 
-        public (float temp, float powerWatts) UpdateSlow()
+        public (float TempC, float Watts) UpdateSlow()
         {
             if (_cpu is null) return (0, float.NaN);
 

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text.Json;
 using System.Threading;
 using BRITEZA.PlatformControl.AutoPilot;
-using BRITEZA.PlatformControl.Interfaces;
+using BRITEZA.PlatformControl.Interface;
 using BRITEZA.PlatformControl.Logging;
 using RTSSSharedMemoryNET;
 using BRITEZA.PlatformControl.Managers;
@@ -39,6 +39,7 @@ namespace BRITEZA.PlatformControl.Performance
         private DateTime _captureEndUtc;   // 计划结束点
         private DateTime _lastPollUtc;     // 最近一次轮询时刻
 
+        private object? _target;
         private AppEntry? _currentApp;
         private int _currentAppPid;
         private string _currentAppName = "";
@@ -69,11 +70,15 @@ namespace BRITEZA.PlatformControl.Performance
         public void StartForProcessId(int processId)
         {
             if (processId <= 0) throw new ArgumentOutOfRangeException(nameof(processId));
+            _target = processId;
+            StartPolling();
         }
 
         public void StartForProcessName(string nameContains)
         {
             if (string.IsNullOrWhiteSpace(nameContains)) throw new ArgumentException("nameContains is empty.", nameof(nameContains));
+            _target = nameContains;
+            StartPolling();
         }
 
         // =========================
@@ -127,7 +132,7 @@ namespace BRITEZA.PlatformControl.Performance
                     PlatformLog.LogError("每次捕获平均帧时间之前需要确保"+ _overlayName + "已开启且已钩入目标进程"); 
                     return;
                 }
-                _currentApp = RTSSController.Instance.GetAppEntry();
+                _currentApp = RTSSController.Instance.GetAppEntry(_target);
                 if (_currentApp == null)
                 {
                     throw new InvalidOperationException("No active RTSS process matched the requested target.");
@@ -166,7 +171,7 @@ namespace BRITEZA.PlatformControl.Performance
                 lock (_gate)
                 {
                     if (!_running) return;
-                    _currentApp = RTSSController.Instance.GetAppEntry();
+                    _currentApp = RTSSController.Instance.GetAppEntry(_target);
                 }
 
                 if (_currentApp == null)

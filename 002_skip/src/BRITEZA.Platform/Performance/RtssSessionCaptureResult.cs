@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BRITEZA.PlatformControl.AutoPilot;
-using BRITEZA.PlatformControl.Interfaces;
+using BRITEZA.PlatformControl.Interface;
 using BRITEZA.PlatformControl.Logging;
 using RTSSSharedMemoryNET;
 

@@ -5,6 +5,7 @@ using Microsoft.Win32;
 using BRITEZA.PlatformControl.Hardware.Display;
 using BRITEZA.PlatformControl.Hardware.GPU;
 using BRITEZA.PlatformControl.Logging;
+using BRITEZA.PlatformControl.Native.Structs;
 using BRITEZA.PlatformControl.Managers;
 using BRITEZA.PlatformControl.Models;
 using BRITEZA.PlatformControl.Performance;

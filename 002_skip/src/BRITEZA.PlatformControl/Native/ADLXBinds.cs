@@ -4,6 +4,7 @@ using System.Net.Mime;
 using BRITEZA.PlatformControl.Hardware.GPU.AMDFeatures;
 using BRITEZA.PlatformControl.Interface;
 using BRITEZA.PlatformControl.Logging;
+using AMD.ADLX;
 
 namespace BRITEZA.PlatformControl.Hardware.GPU
 {
@@ -13,7 +14,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
         #region AMD Bindings
         private static IADLX3DRadeonSuperResolution? GetRadeonSuperResolution(IADLX3DSettingsServices _settings)
         {
-            SWIGTYPE_p_p_adlx__IADLX3DRadeonSuperResolution _rsrp = ADLX.new_RSRP_Ptr();
+            SWIGTYPE_p_p_IADLX3DRadeonSuperResolution _rsrp = ADLX.new_RSRP_Ptr();
             try
             {
                 bool _rsrpSuccess = (_settings.GetRadeonSuperResolution(_rsrp) == ADLX_RESULT.ADLX_OK);
@@ -57,7 +58,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
         
         private static IADLX3DAntiLag? GetAntiLag(IADLXGPU _gpu, IADLX3DSettingsServices _settings)
         {
-            SWIGTYPE_p_p_adlx__IADLX3DAntiLag _antilagp = ADLX.new_AntiLagP_Ptr();
+            SWIGTYPE_p_p_IADLX3DAntiLag _antilagp = ADLX.new_AntiLagP_Ptr();
             try
             {
                 var result = _settings.GetAntiLag(_gpu, _antilagp);
@@ -78,7 +79,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
 
         private static IADLX3DBoost? GetBoost(IADLXGPU _gpu, IADLX3DSettingsServices _settings)
         {
-            SWIGTYPE_p_p_adlx__IADLX3DBoost _boostp = ADLX.new_BoostP_Ptr();
+            SWIGTYPE_p_p_IADLX3DBoost _boostp = ADLX.new_BoostP_Ptr();
             try
             {
                 var result = _settings.GetBoost(_gpu, _boostp);
@@ -102,7 +103,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
         
         private static IADLX3DImageSharpening? GetImageSharpening(IADLXGPU _gpu, IADLX3DSettingsServices _settings)
         {
-            SWIGTYPE_p_p_adlx__IADLX3DImageSharpening _iss = ADLX.new_SharpeningP_Ptr();
+            SWIGTYPE_p_p_IADLX3DImageSharpening _iss = ADLX.new_SharpeningP_Ptr();
             try
             {
                 var result = _settings.GetImageSharpening(_gpu, _iss);
@@ -161,7 +162,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
         
         #region Utils
 
-        public static bool GetAntiLag(IADLXGPU gpu, IADLX3DSettingsServices settings)
+        public static bool GetAntiLagEnabled(IADLXGPU gpu, IADLX3DSettingsServices settings)
         {
             var _antilag = GetAntiLag(gpu, settings);
 
@@ -250,7 +251,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
             return _afmf != null && ((IADLXSwitchableFeature)new AFMFFeature(_afmf)).IsSupported();
         }
 
-        public static bool GetBoost(IADLXGPU gpu, IADLX3DSettingsServices settings)
+        public static bool GetBoostEnabled(IADLXGPU gpu, IADLX3DSettingsServices settings)
         {
             var _boost = GetBoost(gpu, settings);
 
@@ -271,7 +272,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
             return _boost != null && ((IADLXSwitchableFeature)new BoostFeature(_boost)).IsSupported();
         }
 
-        public static bool GetImageSharpening(IADLXGPU gpu, IADLX3DSettingsServices settings)
+        public static bool GetImageSharpeningEnabled(IADLXGPU gpu, IADLX3DSettingsServices settings)
         {
             var _iss =  GetImageSharpening(gpu, settings);
             

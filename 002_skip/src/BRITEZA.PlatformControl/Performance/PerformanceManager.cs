@@ -76,6 +76,7 @@ namespace BRITEZA.PlatformControl.Performance
         static PerformanceManager()
         {
             CurrentDevice = ZDDeviceManager.GetDetectedDevice();
+            CalculateTDPLimits();
         }
         private static DateTime _lastTime = DateTime.MinValue;
         private static readonly TimeSpan Interval = TimeSpan.FromMilliseconds(300);

@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using BRITEZA.PlatformControl.Logging;
 using BRITEZA.PlatformControl.AutoPilot;
 using BRITEZA.PlatformControl.Hardware.Display;
+using BRITEZA.PlatformControl.Native.Structs;
 
 namespace BRITEZA.PlatformControl.Hardware.GPU
 {

@@ -584,6 +584,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
 
                 if (onScreenFps > 0)
                 {
+                    evaluator.TargetFps = ProfileRuntime.Global.CurrentFPSTarget;
                     var adaptiveResult = evaluator.TickUpdate(onScreenFps);
 
                     int offScreenFps = _systemMetrics.Afmf ? (int)(_systemMetrics.Fps * 2f) : (int)_systemMetrics.Fps;

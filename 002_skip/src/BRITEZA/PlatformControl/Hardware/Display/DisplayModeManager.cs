@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using BRITEZA.PlatformControl.Helpers;
 using BRITEZA.PlatformControl.Native;
 using BRITEZA.PlatformControl.Native.Structs;
 

@@ -1,4 +1,3 @@
-using BRITEZA.PlatformControl.Helpers;
 using BRITEZA.PlatformControl.Native.Structs;
 
 namespace BRITEZA.PlatformControl.Hardware.Display
