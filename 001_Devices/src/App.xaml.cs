@@ -1,9 +1,12 @@
+using BRITEZA.PlatformControl.Devices;
+using BRITEZA.PlatformControl.Logging;
 using SmartProfiles.Resources;
 using SmartProfiles.Util;
 using System;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
+using SybeTix.Devices;
 
 namespace SmartProfiles
 {
@@ -18,6 +21,8 @@ namespace SmartProfiles
 
         protected override async void OnStartup(StartupEventArgs e)
         {
+            PlatformLog.SetLogger(Logger.Instance);
+            ZDDeviceManager.SetDeviceManager(DeviceManager.Instance);
             if (_startupHandled) return;
             _startupHandled = true;
 

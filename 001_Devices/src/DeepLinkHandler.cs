@@ -164,6 +164,7 @@ namespace SmartProfiles
             if (filed)
             {
                 Logger.Instance.Log("[DeepLinkHandler] Config applied successfully");
+                AutoPilotPlusManager.SaveConfig(conf.igdbid + ".json", conf);
                 ToastHelper.Show(StringResources.Get("toast_applied_title"),
                     string.Format(StringResources.Get("toast_applied_body"), response.title));
                 await SmartProfilesApiClient.SetUsageByProfileId(response.id);

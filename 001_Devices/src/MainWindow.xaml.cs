@@ -1,3 +1,5 @@
+using BRITEZA.PlatformControl.Auth;
+using BRITEZA.PlatformControl.Interface;
 using SmartProfiles.Resources;
 using System.Windows;
 using System.Windows.Controls;
@@ -7,6 +9,9 @@ namespace SmartProfiles
 {
     public partial class MainWindow : Window
     {
+        private const string WebsiteUrl = "https://smartprofiles.example/";
+        private readonly ISystemBrowser _browser = new SystemBrowser();
+
         public MainWindow()
         {
             InitializeComponent();
@@ -15,12 +20,15 @@ namespace SmartProfiles
         }
         private void BrowseProfilesButton_Click(object sender, RoutedEventArgs e)
         {
+            _browser.Open(WebsiteUrl + "profiles");
         }
         private void MyProfilesButton_Click(object sender, RoutedEventArgs e)
         {
+            _browser.Open(WebsiteUrl + "my-profiles");
         }
         private void SettingsButton_Click(object sender, RoutedEventArgs e)
         {
+            _browser.Open(WebsiteUrl + "settings");
         }
 
     }

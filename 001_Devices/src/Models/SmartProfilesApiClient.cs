@@ -12,7 +12,7 @@ namespace SmartProfiles
 {
     public static class SmartProfilesApiClient
     {
-        private const string ApiUrl = "https://api.smartprofiles.example/";
+        private static readonly string ApiUrl = Environment.GetEnvironmentVariable("SMARTPROFILES_API_URL") ?? "https://api.smartprofiles.example/";
         private static readonly HttpClient _httpClient = new HttpClient();
         private static string _tag = "SmartProfilesApiClient";
         private static readonly string _deviceId;
@@ -30,7 +30,7 @@ namespace SmartProfiles
         {
             try
             {
-                var url = $"https://api.smartprofiles.example/smart-profiles/{publicId}/config?store={store}";
+                var url = ApiUrl + $"smart-profiles/{publicId}/config?store={store}";
                 string responseBody = await _httpClient.GetStringAsync(url);
                 if (string.IsNullOrEmpty(responseBody))
                 {
