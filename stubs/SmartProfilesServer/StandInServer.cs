@@ -40,7 +40,6 @@ public static class StandInServer
             log.LogInformation("event {Event}", body.ToJsonString());
             return Results.Ok(new { recorded = events.Count });
         });
-        app.MapGet("/events", () => Results.Json(events.ToArray()));
 
         app.MapGet("/autopilot-plus/profile/usage/{id:int}/device/{device?}", (int id, string? device, string? deviceid) =>
         {
