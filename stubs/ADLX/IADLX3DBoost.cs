@@ -1,17 +1,6 @@
-// Stand-in for AMD's ADLX SWIG C# binding: IADLX3DBoost, Radeon Boost: supported, its state kept in memory.
+// Stand-in for AMD's ADLX SWIG C# binding: IADLX3DBoost, Radeon Boost.
 namespace AMD.ADLX;
 
-public class IADLX3DBoost : IADLXInterface
+public class IADLX3DBoost : IADLX3DSwitchable
 {
-    private bool _enabled;
-
-    public ADLX_RESULT IsSupported(SWIGTYPE_p_bool supported) => ADLX.Write(supported, true);
-
-    public ADLX_RESULT IsEnabled(SWIGTYPE_p_bool enabled) => ADLX.Write(enabled, _enabled);
-
-    public ADLX_RESULT SetEnabled(bool enable)
-    {
-        _enabled = enable;
-        return ADLX_RESULT.ADLX_OK;
-    }
 }
