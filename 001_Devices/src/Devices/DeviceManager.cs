@@ -222,17 +222,21 @@ public sealed class DeviceManager : IDeviceManager
         //Start reading loop
         dataThread = new Thread(() =>
         {
-            while (isRunning)
+            try
             {
-                HidReport report = device.ReadReport();
-
-                if (report.Data != null && report.Data.Length > 0)
+                while (isRunning)
                 {
+                    HidReport report = device.ReadReport();
 
-                    ProcessHidReport(detectedDevice, report.Data);
+                    if (report.Data != null && report.Data.Length > 0)
+                    {
+
+                        ProcessHidReport(detectedDevice, report.Data);
+                    }
+                    Thread.Sleep(10);
                 }
-                Thread.Sleep(10);
             }
+            catch (ThreadInterruptedException) { }
             Logger.Instance.Log($"[{_tag}] - DataThread ended.");
             device.CloseDevice();
         })
@@ -302,6 +306,7 @@ public sealed class DeviceManager : IDeviceManager
         switch (deviceName)
         {
             case "LegionGo":
+            case "LegionGo2":
                 if (data.Length > 17)
                 {
                     byte legionGoState1 = data[17];
