@@ -215,13 +215,16 @@ public sealed class MetricsManager : IDisposable
         try
         {
             using var searcher = new ManagementObjectSearcher(
-                "SELECT * FROM BatteryStatus WHERE Voltage > 0");
+                "root\\WMI", "SELECT * FROM BatteryStatus WHERE Voltage > 0");
+            using var fullSearcher = new ManagementObjectSearcher(
+                "root\\WMI", "SELECT * FROM BatteryFullChargedCapacity");
             var objects = searcher.Get();
             if (objects.Count == 0) return -1;
 
             foreach (ManagementObject o in objects)
             {
-                return Convert.ToInt32(o["RemainingCapacity"]);
+                foreach (ManagementObject full in fullSearcher.Get())
+                    return (int)(Convert.ToInt64(o["RemainingCapacity"]) * 100 / Convert.ToInt64(full["FullChargedCapacity"]));
             }
         }
         catch { }
