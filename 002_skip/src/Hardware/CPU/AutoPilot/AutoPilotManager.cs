@@ -641,6 +641,8 @@ namespace BRITEZA.PlatformControl.AutoPilot
                         hasChanged = true;
                         newTdp = tdpBeforeIdle;
                         restoreTdpAfterIdle = false;
+                        aiTDP = Math.Clamp(newTdp, tdpMin, tdpMax);
+                        lastDecisionBeforeNew = ha.ir.dR();
                     }
 
                     if (frameRateCounter == AP_EVALUATION_INTERVAL)
