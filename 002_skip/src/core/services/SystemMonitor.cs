@@ -95,7 +95,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
                         hardware.Update();
                         foreach (var sensor in hardware.Sensors)
                         {
-                            if (sensor.SensorType == SensorType.Temperature)
+                            if (sensor.SensorType == SensorType.Temperature && sensor.Value != null)
                             {
                                 cpuTemperature = sensor.Value.Value;
                                 if (detectedDevice == ROGConstants.DEVICE_LEGIONGO)
@@ -121,7 +121,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
                             hardware.Update();
                             foreach (var sensor in hardware.Sensors)
                             {
-                                if (sensor.SensorType == SensorType.Load && sensor.Name == ROGConstants.SENSOR_GPU_LOAD_NAME)
+                                if (sensor.SensorType == SensorType.Load && sensor.Name == ROGConstants.SENSOR_GPU_LOAD_NAME && sensor.Value != null)
                                 {
                                     gpuUsage = ((float?)sensor.Value).Value;
                                 }
