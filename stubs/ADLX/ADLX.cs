@@ -15,6 +15,7 @@ public class ADLX
 
     public static SWIGTYPE_p_double new_doubleP() => new(Alloc(), false);
     public static double doubleP_value(SWIGTYPE_p_double p) => BitConverter.Int64BitsToDouble(Marshal.ReadInt64(SWIGTYPE_p_double.getCPtr(p).Handle));
+    public static void delete_doubleP(SWIGTYPE_p_double p) => Marshal.FreeHGlobal(SWIGTYPE_p_double.getCPtr(p).Handle);
 
     public static SWIGTYPE_p_p_adlx__IADLXGPUList new_gpuListP_Ptr() => new(Alloc(), false);
     public static IADLXGPUList gpuListP_Ptr_value(SWIGTYPE_p_p_adlx__IADLXGPUList p) => Target<IADLXGPUList>(SWIGTYPE_p_p_adlx__IADLXGPUList.getCPtr(p));
@@ -34,6 +35,7 @@ public class ADLX
 
     public static SWIGTYPE_p_p_adlx__IADLXGPUMetrics new_metricsP_Ptr() => new(Alloc(), false);
     public static IADLXGPUMetrics metricsP_Ptr_value(SWIGTYPE_p_p_adlx__IADLXGPUMetrics p) => Target<IADLXGPUMetrics>(SWIGTYPE_p_p_adlx__IADLXGPUMetrics.getCPtr(p));
+    public static void delete_metricsP_Ptr(SWIGTYPE_p_p_adlx__IADLXGPUMetrics p) => Marshal.FreeHGlobal(SWIGTYPE_p_p_adlx__IADLXGPUMetrics.getCPtr(p).Handle);
 
     public static SWIGTYPE_p_p_IADLX3DRadeonSuperResolution new_RSRP_Ptr() => new(Alloc(), false);
     public static IADLX3DRadeonSuperResolution RSRP_Ptr_value(SWIGTYPE_p_p_IADLX3DRadeonSuperResolution p) => Target<IADLX3DRadeonSuperResolution>(SWIGTYPE_p_p_IADLX3DRadeonSuperResolution.getCPtr(p));

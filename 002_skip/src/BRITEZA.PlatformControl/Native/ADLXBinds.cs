@@ -128,11 +128,17 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
         private static IADLXGPUMetrics? GetGPUMetrics(IADLXGPU _gpu, IADLXPerformanceMonitoringServices _monitoring)
         {
             SWIGTYPE_p_p_adlx__IADLXGPUMetrics _metricsp = ADLX.new_metricsP_Ptr();
-            
-            if (_monitoring.GetCurrentGPUMetrics(_gpu, _metricsp) == ADLX_RESULT.ADLX_OK)
-                return ADLX.metricsP_Ptr_value(_metricsp);
-            
-            return null;
+            try
+            {
+                if (_monitoring.GetCurrentGPUMetrics(_gpu, _metricsp) == ADLX_RESULT.ADLX_OK)
+                    return ADLX.metricsP_Ptr_value(_metricsp);
+
+                return null;
+            }
+            finally
+            {
+                ADLX.delete_metricsP_Ptr(_metricsp);
+            }
         }
         
         private static bool GetAmdFeature<TFeature, TAdapter>(
@@ -324,10 +330,17 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
             var _metrics = GetGPUMetrics(gpu, _monitoring);
             if (_metrics == null) return 0;
             SWIGTYPE_p_double _gpuU = ADLX.new_doubleP();
-            var result = _metrics.GPUUsage(_gpuU);
-            if (result != ADLX_RESULT.ADLX_OK)
-                return 0;
-            return ADLX.doubleP_value(_gpuU); // GPU Usage
+            try
+            {
+                var result = _metrics.GPUUsage(_gpuU);
+                if (result != ADLX_RESULT.ADLX_OK)
+                    return 0;
+                return ADLX.doubleP_value(_gpuU); // GPU Usage
+            }
+            finally
+            {
+                ADLX.delete_doubleP(_gpuU);
+            }
         }
 
         public static int GetGPUVRAM(IADLXGPU gpu, IADLXPerformanceMonitoringServices _monitoring)
@@ -335,10 +348,17 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
             var _metrics = GetGPUMetrics(gpu, _monitoring);
             if (_metrics == null) return 0;
             SWIGTYPE_p_int _gpuVU = ADLX.new_intP();
-            var result = _metrics.GPUVRAM(_gpuVU);
-            if (result != ADLX_RESULT.ADLX_OK)
-                return 0;
-            return ADLX.intP_value(_gpuVU); // GPU VRAM Usage
+            try
+            {
+                var result = _metrics.GPUVRAM(_gpuVU);
+                if (result != ADLX_RESULT.ADLX_OK)
+                    return 0;
+                return ADLX.intP_value(_gpuVU); // GPU VRAM Usage
+            }
+            finally
+            {
+                ADLX.delete_intP(_gpuVU);
+            }
         }
         
         public static double GetGPUTemperature(IADLXGPU gpu, IADLXPerformanceMonitoringServices _monitoring)
@@ -346,10 +366,17 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
             var _metrics = GetGPUMetrics(gpu, _monitoring);
             if (_metrics == null) return 0;
             SWIGTYPE_p_double _gpuTemp = ADLX.new_doubleP();
-            var result = _metrics.GPUTemperature(_gpuTemp);
-            if (result != ADLX_RESULT.ADLX_OK)
-                return 0;
-            return ADLX.doubleP_value(_gpuTemp); // GPU Temperature
+            try
+            {
+                var result = _metrics.GPUTemperature(_gpuTemp);
+                if (result != ADLX_RESULT.ADLX_OK)
+                    return 0;
+                return ADLX.doubleP_value(_gpuTemp); // GPU Temperature
+            }
+            finally
+            {
+                ADLX.delete_doubleP(_gpuTemp);
+            }
         }
     
         public static int GetGPUClock(IADLXGPU gpu, IADLXPerformanceMonitoringServices _monitoring)
@@ -357,10 +384,17 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
             var _metrics = GetGPUMetrics(gpu, _monitoring);
             if (_metrics == null) return 0;
             SWIGTYPE_p_int _gpuClock = ADLX.new_intP();
-            var result = _metrics.GPUClockSpeed(_gpuClock);
-            if (result != ADLX_RESULT.ADLX_OK)
-                return 0;
-            return ADLX.intP_value(_gpuClock); // Core Clock
+            try
+            {
+                var result = _metrics.GPUClockSpeed(_gpuClock);
+                if (result != ADLX_RESULT.ADLX_OK)
+                    return 0;
+                return ADLX.intP_value(_gpuClock); // Core Clock
+            }
+            finally
+            {
+                ADLX.delete_intP(_gpuClock);
+            }
         }
         
         public static double GetGPUTotalPower(IADLXGPU gpu, IADLXPerformanceMonitoringServices _monitoring)
@@ -368,10 +402,17 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
             var _metrics = GetGPUMetrics(gpu, _monitoring);
             if (_metrics == null) return 0;
             SWIGTYPE_p_double _gpuTotalPower = ADLX.new_doubleP();
-            var result = _metrics.GPUPower(_gpuTotalPower);
-            if (result != ADLX_RESULT.ADLX_OK)
-                return 0;
-            return ADLX.doubleP_value(_gpuTotalPower); // Total Power
+            try
+            {
+                var result = _metrics.GPUPower(_gpuTotalPower);
+                if (result != ADLX_RESULT.ADLX_OK)
+                    return 0;
+                return ADLX.doubleP_value(_gpuTotalPower); // Total Power
+            }
+            finally
+            {
+                ADLX.delete_doubleP(_gpuTotalPower);
+            }
         }
         #endregion
     }
