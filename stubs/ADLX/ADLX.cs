@@ -37,24 +37,24 @@ public class ADLX
     public static IADLXGPUMetrics metricsP_Ptr_value(SWIGTYPE_p_p_adlx__IADLXGPUMetrics p) => Target<IADLXGPUMetrics>(SWIGTYPE_p_p_adlx__IADLXGPUMetrics.getCPtr(p));
     public static void delete_metricsP_Ptr(SWIGTYPE_p_p_adlx__IADLXGPUMetrics p) => Marshal.FreeHGlobal(SWIGTYPE_p_p_adlx__IADLXGPUMetrics.getCPtr(p).Handle);
 
-    public static SWIGTYPE_p_p_IADLX3DRadeonSuperResolution new_RSRP_Ptr() => new(Alloc(), false);
-    public static IADLX3DRadeonSuperResolution RSRP_Ptr_value(SWIGTYPE_p_p_IADLX3DRadeonSuperResolution p) => Target<IADLX3DRadeonSuperResolution>(SWIGTYPE_p_p_IADLX3DRadeonSuperResolution.getCPtr(p));
-    public static void delete_RSRP_Ptr(SWIGTYPE_p_p_IADLX3DRadeonSuperResolution p) => Marshal.FreeHGlobal(SWIGTYPE_p_p_IADLX3DRadeonSuperResolution.getCPtr(p).Handle);
+    public static SWIGTYPE_p_p_adlx__IADLX3DRadeonSuperResolution new_RSRP_Ptr() => new(Alloc(), false);
+    public static IADLX3DRadeonSuperResolution RSRP_Ptr_value(SWIGTYPE_p_p_adlx__IADLX3DRadeonSuperResolution p) => Target<IADLX3DRadeonSuperResolution>(SWIGTYPE_p_p_adlx__IADLX3DRadeonSuperResolution.getCPtr(p));
+    public static void delete_RSRP_Ptr(SWIGTYPE_p_p_adlx__IADLX3DRadeonSuperResolution p) => Marshal.FreeHGlobal(SWIGTYPE_p_p_adlx__IADLX3DRadeonSuperResolution.getCPtr(p).Handle);
 
     public static SWIGTYPE_p_p_adlx__IADLX3DAMDFluidMotionFrames new_AFMFP_Ptr() => new(Alloc(), false);
     public static IADLX3DAMDFluidMotionFrames AFMFP_Ptr_value(SWIGTYPE_p_p_adlx__IADLX3DAMDFluidMotionFrames p) => Target<IADLX3DAMDFluidMotionFrames>(SWIGTYPE_p_p_adlx__IADLX3DAMDFluidMotionFrames.getCPtr(p));
     public static void delete_AFMFP_Ptr(SWIGTYPE_p_p_adlx__IADLX3DAMDFluidMotionFrames p) => Marshal.FreeHGlobal(SWIGTYPE_p_p_adlx__IADLX3DAMDFluidMotionFrames.getCPtr(p).Handle);
 
-    public static SWIGTYPE_p_p_IADLX3DAntiLag new_AntiLagP_Ptr() => new(Alloc(), false);
-    public static IADLX3DAntiLag AntiLagP_Ptr_value(SWIGTYPE_p_p_IADLX3DAntiLag p) => Target<IADLX3DAntiLag>(SWIGTYPE_p_p_IADLX3DAntiLag.getCPtr(p));
+    public static SWIGTYPE_p_p_adlx__IADLX3DAntiLag new_AntiLagP_Ptr() => new(Alloc(), false);
+    public static IADLX3DAntiLag AntiLagP_Ptr_value(SWIGTYPE_p_p_adlx__IADLX3DAntiLag p) => Target<IADLX3DAntiLag>(SWIGTYPE_p_p_adlx__IADLX3DAntiLag.getCPtr(p));
 
-    public static SWIGTYPE_p_p_IADLX3DBoost new_BoostP_Ptr() => new(Alloc(), false);
-    public static IADLX3DBoost BoostP_Ptr_value(SWIGTYPE_p_p_IADLX3DBoost p) => Target<IADLX3DBoost>(SWIGTYPE_p_p_IADLX3DBoost.getCPtr(p));
-    public static void delete_BoostP_Ptr(SWIGTYPE_p_p_IADLX3DBoost p) => Marshal.FreeHGlobal(SWIGTYPE_p_p_IADLX3DBoost.getCPtr(p).Handle);
+    public static SWIGTYPE_p_p_adlx__IADLX3DBoost new_BoostP_Ptr() => new(Alloc(), false);
+    public static IADLX3DBoost BoostP_Ptr_value(SWIGTYPE_p_p_adlx__IADLX3DBoost p) => Target<IADLX3DBoost>(SWIGTYPE_p_p_adlx__IADLX3DBoost.getCPtr(p));
+    public static void delete_BoostP_Ptr(SWIGTYPE_p_p_adlx__IADLX3DBoost p) => Marshal.FreeHGlobal(SWIGTYPE_p_p_adlx__IADLX3DBoost.getCPtr(p).Handle);
 
-    public static SWIGTYPE_p_p_IADLX3DImageSharpening new_SharpeningP_Ptr() => new(Alloc(), false);
-    public static IADLX3DImageSharpening SharpeningP_Ptr_value(SWIGTYPE_p_p_IADLX3DImageSharpening p) => Target<IADLX3DImageSharpening>(SWIGTYPE_p_p_IADLX3DImageSharpening.getCPtr(p));
-    public static void delete_SharpeningP_Ptr(SWIGTYPE_p_p_IADLX3DImageSharpening p) => Marshal.FreeHGlobal(SWIGTYPE_p_p_IADLX3DImageSharpening.getCPtr(p).Handle);
+    public static SWIGTYPE_p_p_adlx__IADLX3DImageSharpening new_SharpeningP_Ptr() => new(Alloc(), false);
+    public static IADLX3DImageSharpening SharpeningP_Ptr_value(SWIGTYPE_p_p_adlx__IADLX3DImageSharpening p) => Target<IADLX3DImageSharpening>(SWIGTYPE_p_p_adlx__IADLX3DImageSharpening.getCPtr(p));
+    public static void delete_SharpeningP_Ptr(SWIGTYPE_p_p_adlx__IADLX3DImageSharpening p) => Marshal.FreeHGlobal(SWIGTYPE_p_p_adlx__IADLX3DImageSharpening.getCPtr(p).Handle);
 
     // The driver side: what the proxies write through the pointers they are given.
     internal static ADLX_RESULT Write(SWIGTYPE_p_bool p, bool value)

@@ -85,61 +85,61 @@ public class SWIGTYPE_p_p_char {
 
   internal static HandleRef swigRelease(SWIGTYPE_p_p_char obj) { return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr; }
 }
-public class SWIGTYPE_p_p_IADLX3DAntiLag {
+public class SWIGTYPE_p_p_adlx__IADLX3DAntiLag {
   private HandleRef swigCPtr;
-  internal SWIGTYPE_p_p_IADLX3DAntiLag(IntPtr cPtr, bool futureUse) {
+  internal SWIGTYPE_p_p_adlx__IADLX3DAntiLag(IntPtr cPtr, bool futureUse) {
     swigCPtr = new HandleRef(this, cPtr);
   }
 
-  protected SWIGTYPE_p_p_IADLX3DAntiLag() {
+  protected SWIGTYPE_p_p_adlx__IADLX3DAntiLag() {
     swigCPtr = new HandleRef(null, IntPtr.Zero);
   }
 
-  internal static HandleRef getCPtr(SWIGTYPE_p_p_IADLX3DAntiLag obj) { return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr; }
+  internal static HandleRef getCPtr(SWIGTYPE_p_p_adlx__IADLX3DAntiLag obj) { return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr; }
 
-  internal static HandleRef swigRelease(SWIGTYPE_p_p_IADLX3DAntiLag obj) { return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr; }
+  internal static HandleRef swigRelease(SWIGTYPE_p_p_adlx__IADLX3DAntiLag obj) { return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr; }
 }
-public class SWIGTYPE_p_p_IADLX3DBoost {
+public class SWIGTYPE_p_p_adlx__IADLX3DBoost {
   private HandleRef swigCPtr;
-  internal SWIGTYPE_p_p_IADLX3DBoost(IntPtr cPtr, bool futureUse) {
+  internal SWIGTYPE_p_p_adlx__IADLX3DBoost(IntPtr cPtr, bool futureUse) {
     swigCPtr = new HandleRef(this, cPtr);
   }
 
-  protected SWIGTYPE_p_p_IADLX3DBoost() {
+  protected SWIGTYPE_p_p_adlx__IADLX3DBoost() {
     swigCPtr = new HandleRef(null, IntPtr.Zero);
   }
 
-  internal static HandleRef getCPtr(SWIGTYPE_p_p_IADLX3DBoost obj) { return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr; }
+  internal static HandleRef getCPtr(SWIGTYPE_p_p_adlx__IADLX3DBoost obj) { return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr; }
 
-  internal static HandleRef swigRelease(SWIGTYPE_p_p_IADLX3DBoost obj) { return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr; }
+  internal static HandleRef swigRelease(SWIGTYPE_p_p_adlx__IADLX3DBoost obj) { return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr; }
 }
-public class SWIGTYPE_p_p_IADLX3DImageSharpening {
+public class SWIGTYPE_p_p_adlx__IADLX3DImageSharpening {
   private HandleRef swigCPtr;
-  internal SWIGTYPE_p_p_IADLX3DImageSharpening(IntPtr cPtr, bool futureUse) {
+  internal SWIGTYPE_p_p_adlx__IADLX3DImageSharpening(IntPtr cPtr, bool futureUse) {
     swigCPtr = new HandleRef(this, cPtr);
   }
 
-  protected SWIGTYPE_p_p_IADLX3DImageSharpening() {
+  protected SWIGTYPE_p_p_adlx__IADLX3DImageSharpening() {
     swigCPtr = new HandleRef(null, IntPtr.Zero);
   }
 
-  internal static HandleRef getCPtr(SWIGTYPE_p_p_IADLX3DImageSharpening obj) { return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr; }
+  internal static HandleRef getCPtr(SWIGTYPE_p_p_adlx__IADLX3DImageSharpening obj) { return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr; }
 
-  internal static HandleRef swigRelease(SWIGTYPE_p_p_IADLX3DImageSharpening obj) { return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr; }
+  internal static HandleRef swigRelease(SWIGTYPE_p_p_adlx__IADLX3DImageSharpening obj) { return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr; }
 }
-public class SWIGTYPE_p_p_IADLX3DRadeonSuperResolution {
+public class SWIGTYPE_p_p_adlx__IADLX3DRadeonSuperResolution {
   private HandleRef swigCPtr;
-  internal SWIGTYPE_p_p_IADLX3DRadeonSuperResolution(IntPtr cPtr, bool futureUse) {
+  internal SWIGTYPE_p_p_adlx__IADLX3DRadeonSuperResolution(IntPtr cPtr, bool futureUse) {
     swigCPtr = new HandleRef(this, cPtr);
   }
 
-  protected SWIGTYPE_p_p_IADLX3DRadeonSuperResolution() {
+  protected SWIGTYPE_p_p_adlx__IADLX3DRadeonSuperResolution() {
     swigCPtr = new HandleRef(null, IntPtr.Zero);
   }
 
-  internal static HandleRef getCPtr(SWIGTYPE_p_p_IADLX3DRadeonSuperResolution obj) { return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr; }
+  internal static HandleRef getCPtr(SWIGTYPE_p_p_adlx__IADLX3DRadeonSuperResolution obj) { return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr; }
 
-  internal static HandleRef swigRelease(SWIGTYPE_p_p_IADLX3DRadeonSuperResolution obj) { return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr; }
+  internal static HandleRef swigRelease(SWIGTYPE_p_p_adlx__IADLX3DRadeonSuperResolution obj) { return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr; }
 }
 public class SWIGTYPE_p_p_void {
   private HandleRef swigCPtr;

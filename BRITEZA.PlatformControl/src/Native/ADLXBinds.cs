@@ -14,7 +14,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
         #region AMD Bindings
         private static IADLX3DRadeonSuperResolution? GetRadeonSuperResolution(IADLX3DSettingsServices _settings)
         {
-            SWIGTYPE_p_p_IADLX3DRadeonSuperResolution _rsrp = ADLX.new_RSRP_Ptr();
+            SWIGTYPE_p_p_adlx__IADLX3DRadeonSuperResolution _rsrp = ADLX.new_RSRP_Ptr();
             try
             {
                 bool _rsrpSuccess = (_settings.GetRadeonSuperResolution(_rsrp) == ADLX_RESULT.ADLX_OK);
@@ -58,7 +58,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
         
         private static IADLX3DAntiLag? GetAntiLag(IADLXGPU _gpu, IADLX3DSettingsServices _settings)
         {
-            SWIGTYPE_p_p_IADLX3DAntiLag _antilagp = ADLX.new_AntiLagP_Ptr();
+            SWIGTYPE_p_p_adlx__IADLX3DAntiLag _antilagp = ADLX.new_AntiLagP_Ptr();
             try
             {
                 var result = _settings.GetAntiLag(_gpu, _antilagp);
@@ -79,7 +79,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
 
         private static IADLX3DBoost? GetBoost(IADLXGPU _gpu, IADLX3DSettingsServices _settings)
         {
-            SWIGTYPE_p_p_IADLX3DBoost _boostp = ADLX.new_BoostP_Ptr();
+            SWIGTYPE_p_p_adlx__IADLX3DBoost _boostp = ADLX.new_BoostP_Ptr();
             try
             {
                 var result = _settings.GetBoost(_gpu, _boostp);
@@ -103,7 +103,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
         
         private static IADLX3DImageSharpening? GetImageSharpening(IADLXGPU _gpu, IADLX3DSettingsServices _settings)
         {
-            SWIGTYPE_p_p_IADLX3DImageSharpening _iss = ADLX.new_SharpeningP_Ptr();
+            SWIGTYPE_p_p_adlx__IADLX3DImageSharpening _iss = ADLX.new_SharpeningP_Ptr();
             try
             {
                 var result = _settings.GetImageSharpening(_gpu, _iss);
