@@ -301,7 +301,7 @@ public sealed class DeviceManager : IDeviceManager
 
     private void ProcessHidReport(string deviceName, byte[] data)
     {
-        if (lastReportTime.Millisecond > 0 && (DateTime.UtcNow - lastReportTime).TotalMilliseconds < 100) return;
+        if (lastReportTime.Millisecond > 0 && (DateTime.UtcNow - lastReportTime).TotalMilliseconds < DefaultDebounceMs) return;
 
         switch (deviceName)
         {
