@@ -78,9 +78,9 @@ public sealed class DeviceManager : IDeviceManager
         deviceUniqueId = DeviceIdentifier.GenerateSecureId();
         Logger.Instance.Log("Device ID: " + deviceUniqueId);
 
-        foreach (var HidDevice in HidDevices.Enumerate().ToList())
+        foreach (var hidDevice in HidDevices.Enumerate().ToList())
         {
-            Logger.Instance.Log($"Found HID Device: {HidDevice.Description} | Path: {HidDevice.DevicePath}");
+            Logger.Instance.Log($"Found HID Device: {hidDevice.Description} | Path: {hidDevice.DevicePath}");
         }
         string manufacturer = SystemHardwareInfo.Manufacturer.ToUpper();
         string productName = SystemHardwareInfo.ProductName;
