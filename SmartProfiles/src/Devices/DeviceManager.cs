@@ -360,8 +360,8 @@ public sealed class DeviceManager : IDeviceManager
                 break;
 
             case "SteamDeck":
-                bool handledButtonSD = (data[10] & 0x10) != 0;
-                Logger.Instance.Log($"SteamDeck - Steam Button: {handledButtonSD}");
+                bool steamButtonPressed = (data[10] & 0x10) != 0;
+                Logger.Instance.Log($"SteamDeck - Steam Button: {steamButtonPressed}");
                 break;
 
             default:
