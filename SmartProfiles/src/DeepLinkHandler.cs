@@ -126,7 +126,7 @@ namespace SmartProfiles
             conf.res_width=response.res_width;
             conf.res_height=response.res_height;
 
-            bool filed = false;
+            bool applied = false;
             try
             {
                 if (response.DisplayConfigPath.Contains("WinReg:")){
@@ -135,7 +135,7 @@ namespace SmartProfiles
                     Logger.Instance.Log("[DeepLink] Smart Profiles, Applying normalized registry to: " + regPath);
                     AutoPilotPlusManager.ApplyConf_NormalizedRegistry(regPath,response.igdbid.ToString(), response.steps);
                     Logger.Instance.Log("[DeepLink] Smart Profiles, Applied profile to: " + regPath);
-                    filed = true;
+                    applied = true;
                 }
                 else
                 {
@@ -153,7 +153,7 @@ namespace SmartProfiles
                     AutoPilotPlusManager.BackupConf_File(configPath);
 
                     File.WriteAllText(configPath, response.steps);
-                    filed = true;
+                    applied = true;
                 }
             }
             catch (Exception ex)
@@ -161,7 +161,7 @@ namespace SmartProfiles
                 Logger.Instance.LogError("[DeepLinkHandler] Error applying config: " + ex.Message + " Stack:" + ex.StackTrace);
                 ShowErrorToast();
             }
-            if (filed)
+            if (applied)
             {
                 Logger.Instance.Log("[DeepLinkHandler] Config applied successfully");
                 AutoPilotPlusManager.SaveConfig(conf.igdbid + ".json", conf);
