@@ -9,7 +9,7 @@ namespace BRITEZA.PlatformControl.Util
     where TConcrete : TInterface
     {
         public override TInterface Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
-            => (TInterface)JsonSerializer.Deserialize<TConcrete>(ref reader, options)!;
+            => JsonSerializer.Deserialize<TConcrete>(ref reader, options)!;
 
         public override void Write(Utf8JsonWriter writer, TInterface value, JsonSerializerOptions options)
             => JsonSerializer.Serialize(writer, (TConcrete)value!, options);
