@@ -21,10 +21,10 @@ public static class ProfilesStore
     public static string GamePath(string gameId)
         => Path.Combine(_gamesDir, $"{gameId}{(global::BRITEZA.PlatformControl.Resources.ProfilesStore.aT())}");
 
-    public static void SetAppName(string _app)
+    public static void SetAppName(string appName)
     {
-        ProfilesStore._app = _app;
-        AppStatusManager.AppName = _app;
+        _app = appName;
+        AppStatusManager.AppName = appName;
 
         _profilesRoot = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ProfilesStore._app, global::BRITEZA.PlatformControl.Resources.ProfilesStore.at());
         _gamesDir = Path.Combine(_profilesRoot, global::BRITEZA.PlatformControl.Resources.ProfilesStore.aU());
