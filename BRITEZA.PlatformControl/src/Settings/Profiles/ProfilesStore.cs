@@ -71,11 +71,11 @@ public static class ProfilesStore
 
     public static void SaveOverride(string gameId, GameOverrides ov)
     {
-        var originalId = new string(gameId.Where(c => !char.IsControl(c) || c == '\n' || c == '\r' || c == '\t').ToArray());
-        PlatformLog.Log($"{(global::BRITEZA.PlatformControl.Resources.ProfilesStore.av())}{originalId}");
+        var cleanId = new string(gameId.Where(c => !char.IsControl(c) || c == '\n' || c == '\r' || c == '\t').ToArray());
+        PlatformLog.Log($"{(global::BRITEZA.PlatformControl.Resources.ProfilesStore.av())}{cleanId}");
 
         EnsureDirs();
-        File.WriteAllText(GamePath(originalId), JsonSerializer.Serialize(ov, new JsonSerializerOptions { WriteIndented = true }));
+        File.WriteAllText(GamePath(cleanId), JsonSerializer.Serialize(ov, new JsonSerializerOptions { WriteIndented = true }));
     }
 
     public static void ResetOverride(string gameId)
