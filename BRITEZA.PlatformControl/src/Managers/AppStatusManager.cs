@@ -81,9 +81,9 @@ public static class AppStatusManager
         GameId = gameId;
     }
     
-    public static void UpdateAvailable(bool _updateAvailable)
+    public static void UpdateAvailable(bool updateAvailable)
     {
-        AppUpdateAvailable = _updateAvailable;
+        AppUpdateAvailable = updateAvailable;
     }
     
     public static void DeviceSleep()
