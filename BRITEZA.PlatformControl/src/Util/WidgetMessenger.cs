@@ -19,14 +19,14 @@ namespace BRITEZA.PlatformControl.Util
 		{
 			PlatformLog.Log($"[{_consumerName}] creating shared file message bus for {AppStatusManager.UWPAppId}");
 
-			string tempDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
-			_filePath = Path.Combine(tempDir, $"zdplatformwidget_{AppStatusManager.UWPAppId}.json");
+			string localAppData = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
+			_filePath = Path.Combine(localAppData, $"zdplatformwidget_{AppStatusManager.UWPAppId}.json");
 
-			string lockDir = Path.Combine(tempDir, $"zdplatformwidget_{AppStatusManager.UWPAppId}.lock");
-			Directory.CreateDirectory(Path.GetDirectoryName(lockDir));
-			if (!File.Exists(lockDir))
+			string lockFile = Path.Combine(localAppData, $"zdplatformwidget_{AppStatusManager.UWPAppId}.lock");
+			Directory.CreateDirectory(Path.GetDirectoryName(lockFile));
+			if (!File.Exists(lockFile))
 			{
-				using (File.Create(lockDir)) { }
+				using (File.Create(lockFile)) { }
 			}
 		}
 
