@@ -184,8 +184,7 @@ namespace BRITEZA.PlatformControl.Util
 
 					if (c == '\\' && _pos < _src.Length)
 					{
-						char next = _src[_pos];
-						sb.Append(next);
+						sb.Append(_src[_pos]);
 						_pos++;
 					}
 					else
