@@ -100,7 +100,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
                                 cpuTemperature = sensor.Value.Value;
                                 if (detectedDevice == ROGConstants.DEVICE_LEGIONGO)
                                 {
-                                    gpuTemperature = (float)sensor.Value.Value;
+                                    gpuTemperature = sensor.Value.Value;
                                 }
                             }
 
@@ -123,7 +123,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
                             {
                                 if (sensor.SensorType == SensorType.Load && sensor.Name == ROGConstants.SENSOR_GPU_LOAD_NAME && sensor.Value != null)
                                 {
-                                    gpuUsage = ((float?)sensor.Value).Value;
+                                    gpuUsage = sensor.Value.Value;
                                 }
                             }
                         }
