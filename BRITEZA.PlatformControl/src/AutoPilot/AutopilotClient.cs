@@ -96,7 +96,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
             double TDP_MAX_DINAMIC = PerformanceManager.currentTDP;
 
             // DERIVED FEATURES ----------------------------------
-            double fps_ratio = (double)perceived_fps / target_fps;
+            double fps_ratio = perceived_fps / target_fps;
             double fps_deficit = Math.Pow(1 - fps_ratio, 2); // cresce quanto mais FPS atrasado
 
             double target_frametime = 1000.0 / target_fps;
