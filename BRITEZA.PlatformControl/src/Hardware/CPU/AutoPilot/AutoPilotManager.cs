@@ -20,7 +20,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
         /// <summary>Nome do processador para inclusão no log de atividades do app.</summary>
         private static string PROCESSADOR = ha.ir.dA();
         /// <summary>Dispositivo detectado</summary>
-        private static string BIOS = ha.ir.aW();
+        private static string detectedDevice = ha.ir.aW();
         /// <summary>Referencia ao Computer da biblioteca LibreHardwareMonitorLib para leitura dos sensores de hardware</summary>
         public static Computer computer;
         /// <summary>Flag de controle do AutoPilot: 0=false, 1=true</summary>
@@ -123,7 +123,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
 
         static AutoPilotManager()
         {
-            BIOS = ZDDeviceManager.GetDetectedDevice();
+            detectedDevice = ZDDeviceManager.GetDetectedDevice();
         }
 
         public static async Task InitializeAsync(CancellationToken ct = default)
@@ -152,7 +152,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
 
             initInProgress = true;
 
-            if (BIOS == ha.ir.BL()) return;
+            if (detectedDevice == ha.ir.BL()) return;
 
             processor = ProcessorManager.GetProcessor();
 
@@ -171,7 +171,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
         {
             if (started) return;
 
-            if (BIOS == ha.ir.BL()) return;
+            if (detectedDevice == ha.ir.BL()) return;
 
             processor = ProcessorManager.GetProcessor();
 
@@ -450,7 +450,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
 
         private static bool Is24HzSeries()
         {
-            if (BIOS.StartsWith(ha.ir.BF()) || BIOS.StartsWith(ha.ir.BG()))
+            if (detectedDevice.StartsWith(ha.ir.BF()) || detectedDevice.StartsWith(ha.ir.BG()))
                 return true;
 
             return false;
