@@ -673,23 +673,23 @@ namespace BRITEZA.PlatformControl.AutoPilot
                         PlatformLog.Log(ha.ir.G() + PROCESSADOR + ha.ir.gG() + ap_stableCounter + ha.ir.dI() + ap_lastAverageFps);
                         PlatformLog.Log(ha.ir.G() + PROCESSADOR + ha.ir.gg() + fromFpsList.Count + ha.ir.gH() + frameTimes.Count + ha.ir.gh() + fpsList.Count + ha.ir.gI() + _systemMetrics.Resolution + ha.ir.H());
 
-                        bool _CS_GameCantReachFPS_0 = deltaTDP >= 0.7 && !GameCantReachFPS && fpsRatio < 0.9;
-                        bool _CS_GameCantReachFPS_1 = deltaTDP < 0.7 && ap_changeRate >= changesBeforeApply && !GameCantReachFPS && fpsRatio < 0.9 && _systemMetrics.GpuUsage > 85f;
-                        if (_CS_GameCantReachFPS_1 || _CS_GameCantReachFPS_0)
+                        bool cantReachAtHighTdp = deltaTDP >= 0.7 && !GameCantReachFPS && fpsRatio < 0.9;
+                        bool cantReachWhileGpuBound = deltaTDP < 0.7 && ap_changeRate >= changesBeforeApply && !GameCantReachFPS && fpsRatio < 0.9 && _systemMetrics.GpuUsage > 85f;
+                        if (cantReachWhileGpuBound || cantReachAtHighTdp)
                         {
                             ap_holdCounter++;
                             PlatformLog.Log(ha.ir.G() + PROCESSADOR + ha.ir.gi() + ap_holdCounter + ha.ir.gJ() + avgTotalFps.ToString(ha.ir.gj()));
                             if (ap_holdCounter >= 3)
                             {
-                                int _fpsTargetAnApi = (int)Math.Floor(avgFps);
+                                int reachableFpsTarget = (int)Math.Floor(avgFps);
                                 GameCantReachFPS = true;
                                 GameAvgFPS = Math.Floor(avgFps);
-                                ProfileRuntime.Global.CurrentFPSTarget = _fpsTargetAnApi; // Definir o fps alvo atual (exibido para o usuário)
+                                ProfileRuntime.Global.CurrentFPSTarget = reachableFpsTarget; // Definir o fps alvo atual (exibido para o usuário)
                                 hasChanged = true;
                                 lastDecisionBeforeNew = ha.ir.gK();
                                 TrackTdpPeak(adaptiveResult, newTdp);
 
-                                PlatformLog.Log(ha.ir.G() + PROCESSADOR + ha.ir.gk() + _fpsTargetAnApi);
+                                PlatformLog.Log(ha.ir.G() + PROCESSADOR + ha.ir.gk() + reachableFpsTarget);
                                 ap_stableCounter = 0;
                                 ap_changeRate = 1;
                                 ap_changeRateMultiplier = 0;
