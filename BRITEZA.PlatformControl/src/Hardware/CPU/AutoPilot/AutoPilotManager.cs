@@ -275,9 +275,9 @@ namespace BRITEZA.PlatformControl.AutoPilot
                 ReducePowerIfIsOnAC(isOnAC);
             }
         }
-        public static void SetStreaming(bool _v)
+        public static void SetStreaming(bool streaming)
         {
-            isInStreaming = _v;
+            isInStreaming = streaming;
         }
         /// <summary>
         /// Para qualquer execução de controle de TDP ou FPS e volta ao TDP intermediário
