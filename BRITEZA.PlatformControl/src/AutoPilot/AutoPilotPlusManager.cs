@@ -281,11 +281,9 @@ namespace BRITEZA.PlatformControl.AutoPilot
 		        return pick;
 
 	        // 5️⃣ 无完全满足的 → 回退到“候选集中面积最大的”
-	        var fallback = candidatesRatio
+	        return candidatesRatio
 		        .OrderByDescending(m => m.Width * m.Height)
 		        .FirstOrDefault();
-
-	        return fallback;
         }
 
         // -------------------------------------------  以下是其他功能 -------------------------//
