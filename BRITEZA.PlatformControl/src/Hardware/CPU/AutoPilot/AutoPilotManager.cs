@@ -632,7 +632,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
                     }
 
                     double avgFps = fromFpsList.Average();
-                    var lastDecisionBeforeNew = ha.ir.dq();
+                    var newDecision = ha.ir.dq();
                     var hasChanged = false;
 
                     // Restaurar o TDP salvo antes do estado ocioso
@@ -642,7 +642,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
                         newTdp = tdpBeforeIdle;
                         restoreTdpAfterIdle = false;
                         aiTDP = Math.Clamp(newTdp, tdpMin, tdpMax);
-                        lastDecisionBeforeNew = ha.ir.dR();
+                        newDecision = ha.ir.dR();
                     }
 
                     if (frameRateCounter == AP_EVALUATION_INTERVAL)
@@ -686,7 +686,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
                                 GameAvgFPS = Math.Floor(avgFps);
                                 ProfileRuntime.Global.CurrentFPSTarget = reachableFpsTarget; // Definir o fps alvo atual (exibido para o usuário)
                                 hasChanged = true;
-                                lastDecisionBeforeNew = ha.ir.gK();
+                                newDecision = ha.ir.gK();
                                 TrackTdpPeak(adaptiveResult, newTdp);
 
                                 PlatformLog.Log(ha.ir.G() + PROCESSADOR + ha.ir.gk() + reachableFpsTarget);
@@ -715,7 +715,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
                         if (isSaltoExtremo)
                         {
                             hasChanged = true;
-                            lastDecisionBeforeNew = ha.ir.dq();
+                            newDecision = ha.ir.dq();
                             PlatformLog.Log(ha.ir.gL() + fpsChange.ToString(ha.ir.ee()) + ha.ir.gl());
                         }
 
@@ -732,17 +732,17 @@ namespace BRITEZA.PlatformControl.AutoPilot
 
                         if (!hasChanged)
                         {
-                            lastDecisionBeforeNew = await AutopilotClient.GetAITDPAsync(fpsTarget, frametime, fpsList.Average(), avgFps,
+                            newDecision = await AutopilotClient.GetAITDPAsync(fpsTarget, frametime, fpsList.Average(), avgFps,
                                 (int)_systemMetrics.GpuUsage, (int)_systemMetrics.GpuClock, (int)_systemMetrics.GpuTemperature,
                                 (int)_systemMetrics.CpuUsage, (int)_systemMetrics.CpuClock, (int)_systemMetrics.CpuTemperature,
                                 int.Parse(resolution[0]), int.Parse(resolution[1]), _systemMetrics.RefreshRate,
                                 tdpMin, tdpMax, fpsChange, tdpChange, currentEfficiency, adjustmentRatio);
 
-                            if (lastDecisionBeforeNew == ha.ir.gb())
-                                lastDecisionBeforeNew = EvaluateFallbackDecision(fpsRatio, deltaTDP, _systemMetrics);
+                            if (newDecision == ha.ir.gb())
+                                newDecision = EvaluateFallbackDecision(fpsRatio, deltaTDP, _systemMetrics);
                         }
 
-                        PlatformLog.Log(ha.ir.gO() + adaptiveResult + ha.ir.go() + lastDecisionBeforeNew);
+                        PlatformLog.Log(ha.ir.gO() + adaptiveResult + ha.ir.go() + newDecision);
 
                         if (lastDecision == ha.ir.dp())
                         {
@@ -765,7 +765,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
                         }
 
                         // Decide se aumenta ou diminui TDP baseado nesta decisão
-                        if (lastDecisionBeforeNew == ha.ir.dp())
+                        if (newDecision == ha.ir.dp())
                         {
                             if (lastDecision == ha.ir.dp() && adaptiveResult == SimpleTdpEvaluator.DecisionResult.Failure)
                             {
@@ -785,7 +785,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
                                 }
                             }
                         }
-                        else if (lastDecisionBeforeNew == ha.ir.dR())
+                        else if (newDecision == ha.ir.dR())
                         {
                             if (lastDecision == ha.ir.dR() && adaptiveResult == SimpleTdpEvaluator.DecisionResult.Failure)
                             {
@@ -797,11 +797,11 @@ namespace BRITEZA.PlatformControl.AutoPilot
                                 PlatformLog.Log(ha.ir.gr() + newTdp);
                             }
                         }
-                        else if (lastDecisionBeforeNew == ha.ir.gK())
+                        else if (newDecision == ha.ir.gK())
                         {
                             newTdp = Math.Max(newTdp, aiTargetTDP == 0 ? tdpMid : aiTargetTDP);
                         }
-                        else if (lastDecisionBeforeNew == ha.ir.dQ())
+                        else if (newDecision == ha.ir.dQ())
                         {
                             // Estado ocioso: salvar o TDP atual e reduzir para 10% da faixa
                             tdpBeforeIdle = newTdp;
@@ -809,7 +809,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
                             newTdp = 0.1 * (tdpMax - tdpMin) + tdpMin;
                         }
 
-                        lastDecision = lastDecisionBeforeNew;
+                        lastDecision = newDecision;
                         aiTDP = Math.Clamp(newTdp, tdpMin, tdpMax);
                         if (aiTDP < aiTargetTDP)
                             aiTargetTDP = aiTDP;
@@ -818,7 +818,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
                         if (aiTDP < lastTdpAvailabilityHighDuringGameCantReach)
                             maxAtualIncreased = false;
 
-                        PlatformLog.Log(ha.ir.gS() + lastDecisionBeforeNew + ha.ir.gs() + fpsTarget + ha.ir.Bv() + newTdp + ha.ir.gT() + aiTDP);
+                        PlatformLog.Log(ha.ir.gS() + newDecision + ha.ir.gs() + fpsTarget + ha.ir.Bv() + newTdp + ha.ir.gT() + aiTDP);
                     }
 
                     if (frameRateCounter > AP_COUNTER_RESET)
@@ -826,7 +826,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
                         frameRateCounter = 0;
                     }
 
-                    if (lastDecisionBeforeNew != ha.ir.dq() && aiTDP != lastAIChangedTDP)
+                    if (newDecision != ha.ir.dq() && aiTDP != lastAIChangedTDP)
                     {
                         PlatformLog.Log(ha.ir.gt() + aiTDP);
                         PerformanceManager.SetTDP(aiTDP);
