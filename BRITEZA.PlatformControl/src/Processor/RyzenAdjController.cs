@@ -10,8 +10,7 @@ namespace BRITEZA.PlatformControl.Processor
     {
         public float GetFrequency()
         {
-            float frec = 2800;
-            return frec;
+            return 2800;
         }
 
         public void SetFrequency(float frecuencia)
