@@ -307,9 +307,9 @@ namespace BRITEZA.PlatformControl.Performance
                 throw new InvalidOperationException("Not enough valid samples in this capture (too short or invalid filtering).");
 
             // ---- 统计阈值计数 ----
-            int ok1660 = sorted.Count(x => IsStutter60(x));
-            int ok3330 = sorted.Count(x => IsStutter30(x));
-            int ok5000 = sorted.Count(x => IsStutter20(x));
+            int framesOver16_67ms = sorted.Count(x => IsStutter60(x));
+            int framesOver33_33ms = sorted.Count(x => IsStutter30(x));
+            int framesOver50ms = sorted.Count(x => IsStutter20(x));
 
             // 现在再排序（百分位依赖有序）
             sorted.Sort();
@@ -350,13 +350,13 @@ namespace BRITEZA.PlatformControl.Performance
 
                 TotalFramesCaptured = total,
 
-                FramesOver16_67ms = ok1660,
-                FramesOver33_33ms = ok3330,
-                FramesOver50ms = ok5000,
+                FramesOver16_67ms = framesOver16_67ms,
+                FramesOver33_33ms = framesOver33_33ms,
+                FramesOver50ms = framesOver50ms,
 
-                PctFramesOver16_67ms = Round2(100.0 * ok1660 / total),
-                PctFramesOver33_33ms = Round2(100.0 * ok3330 / total),
-                PctFramesOver50ms = Round2(100.0 * ok5000 / total),
+                PctFramesOver16_67ms = Round2(100.0 * framesOver16_67ms / total),
+                PctFramesOver33_33ms = Round2(100.0 * framesOver33_33ms / total),
+                PctFramesOver50ms = Round2(100.0 * framesOver50ms / total),
 
                 FrameTimesMs = null
             };
