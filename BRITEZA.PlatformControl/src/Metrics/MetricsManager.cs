@@ -18,7 +18,7 @@ public sealed class MetricsManager : IDisposable
     // ─── Single source of truth ───────────────────────────────────────────────
     public SystemMetrics _current = SystemMetrics.Empty;
 
-    private string _aidtag = PathHelper.GetSubExtratags();
+    private string _logTag = PathHelper.GetSubExtratags();
     private string device = PathHelper.GetDevice();
     // ─── Sub-systems ──────────────────────────────────────────────────────────
     public Computer computer;
@@ -57,18 +57,18 @@ public sealed class MetricsManager : IDisposable
         _gpu = GPUManager.GetCurrentGPU();
         BatteryCapacity = _batterySource.TryGetBatteryCap()
             is double cap ? (int)cap : null;
-        PlatformLog.Log($"[{_aidtag}] ⚡ Battery capacity has value: {BatteryCapacity.HasValue}");
+        PlatformLog.Log($"[{_logTag}] ⚡ Battery capacity has value: {BatteryCapacity.HasValue}");
         if (BatteryCapacity.HasValue)
         {
-            PlatformLog.Log($"[{_aidtag}] 🔋 Battery capacity detected: {BatteryCapacity.Value}");
+            PlatformLog.Log($"[{_logTag}] 🔋 Battery capacity detected: {BatteryCapacity.Value}");
             Update(m => m with { Timestamp = DateTime.UtcNow, BatteryCapacity = BatteryCapacity.Value });
         }
 
-        PlatformLog.Log($"[{_aidtag}] ✅ MetricsManager initialized (LHM + GPU + Battery)");
+        PlatformLog.Log($"[{_logTag}] ✅ MetricsManager initialized (LHM + GPU + Battery)");
         if (_gpu == null)
-            PlatformLog.Log($"[{_aidtag}] ⚠ GPU Manager is null - GPU metrics will not read");
+            PlatformLog.Log($"[{_logTag}] ⚠ GPU Manager is null - GPU metrics will not read");
         if (_gpu != null)
-            PlatformLog.Log($"[{_aidtag}] ✅ GPU Manager initialized");
+            PlatformLog.Log($"[{_logTag}] ✅ GPU Manager initialized");
     }
 
 
@@ -142,12 +142,12 @@ public sealed class MetricsManager : IDisposable
     {
         if (_gpuReader == null)
         {
-            PlatformLog.LogError($"[{_aidtag}] ❌ GPU reader is null");
+            PlatformLog.LogError($"[{_logTag}] ❌ GPU reader is null");
             return;
         }
         if (_gpu == null)
         {
-            PlatformLog.LogError($"[{_aidtag}] ❌ GPU is null");
+            PlatformLog.LogError($"[{_logTag}] ❌ GPU is null");
             _gpu = GPUManager.GetCurrentGPU();
             return;
         }
