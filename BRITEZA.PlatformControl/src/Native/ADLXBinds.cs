@@ -172,42 +172,42 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
         {
             var _antilag = GetAntiLag(gpu, settings);
 
-            return _antilag != null && ((IADLXSwitchableFeature)new AntiLagFeature(_antilag)).IsEnabled();
+            return _antilag != null && new AntiLagFeature(_antilag).IsEnabled();
         }
 
         public static bool SetAntiLag(IADLXGPU gpu, IADLX3DSettingsServices settings, bool newValue)
         {
             var _antilag = GetAntiLag(gpu, settings);
 
-            return _antilag != null && ((IADLXSwitchableFeature)new AntiLagFeature(_antilag)).SetEnabled(newValue);
+            return _antilag != null && new AntiLagFeature(_antilag).SetEnabled(newValue);
         }
 
         public static bool AntiLagSupported(IADLXGPU gpu, IADLX3DSettingsServices settings)
         {
             var _antilag = GetAntiLag(gpu, settings);
             
-            return _antilag != null && ((IADLXSwitchableFeature)new AntiLagFeature(_antilag)).IsSupported();
+            return _antilag != null && new AntiLagFeature(_antilag).IsSupported();
         }
 
         public static bool GetRSR(IADLX3DSettingsServices settings)
         {
             var _rsr = GetRadeonSuperResolution(settings);
             
-            return _rsr != null && ((IADLXSwitchableFeature2)new RSRFeature(_rsr)).IsEnabled();
+            return _rsr != null && new RSRFeature(_rsr).IsEnabled();
         }
 
         public static bool SetRSR(IADLX3DSettingsServices settings, bool newValue)
         {
             var _rsr = GetRadeonSuperResolution(settings);
             
-            return _rsr != null && ((IADLXSwitchableFeature2)new RSRFeature(_rsr)).SetEnabled(newValue);
+            return _rsr != null && new RSRFeature(_rsr).SetEnabled(newValue);
         }
 
         public static bool RSRSupported(IADLX3DSettingsServices settings)
         {
             var _rsr = GetRadeonSuperResolution(settings);
             
-            return _rsr != null && ((IADLXSwitchableFeature2)new RSRFeature(_rsr)).IsSupported() == FeatureProbeState.AvailableNow;
+            return _rsr != null && new RSRFeature(_rsr).IsSupported() == FeatureProbeState.AvailableNow;
         }
 
         public static int? GetRSRSharpness(IADLX3DSettingsServices settings)
@@ -217,7 +217,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
             if (_rsr != null)
             {
                 RSRFeature _rsrSharpness = new RSRFeature(_rsr);
-                return (int)_rsrSharpness.GetSharpness(); 
+                return _rsrSharpness.GetSharpness(); 
             }
             
             return 0;
@@ -240,63 +240,63 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
         {
             var _afmf = GetAMDFluidMotionFrames(settings);
             
-            return _afmf != null && ((IADLXSwitchableFeature)new AFMFFeature(_afmf)).IsEnabled();
+            return _afmf != null && new AFMFFeature(_afmf).IsEnabled();
         }
         
         public static bool SetAFMF(IADLX3DSettingsServices1 settings, bool newValue)
         {
             var _afmf = GetAMDFluidMotionFrames(settings);
             
-            return _afmf != null && ((IADLXSwitchableFeature)new AFMFFeature(_afmf)).SetEnabled(newValue);
+            return _afmf != null && new AFMFFeature(_afmf).SetEnabled(newValue);
         }
         
         public static bool AFMFSupported(IADLX3DSettingsServices1 settings)
         {
             var _afmf = GetAMDFluidMotionFrames(settings);
             
-            return _afmf != null && ((IADLXSwitchableFeature)new AFMFFeature(_afmf)).IsSupported();
+            return _afmf != null && new AFMFFeature(_afmf).IsSupported();
         }
 
         public static bool GetBoostEnabled(IADLXGPU gpu, IADLX3DSettingsServices settings)
         {
             var _boost = GetBoost(gpu, settings);
 
-            return _boost != null && ((IADLXSwitchableFeature)new BoostFeature(_boost)).IsEnabled();
+            return _boost != null && new BoostFeature(_boost).IsEnabled();
         }
 
         public static bool SetBoost(IADLXGPU gpu, IADLX3DSettingsServices settings, bool newValue)
         {
             var _boost = GetBoost(gpu, settings);
 
-            return _boost != null && ((IADLXSwitchableFeature)new BoostFeature(_boost)).SetEnabled(newValue);
+            return _boost != null && new BoostFeature(_boost).SetEnabled(newValue);
         }
 
         public static bool BoostSupported(IADLXGPU gpu, IADLX3DSettingsServices settings)
         {
             var _boost = GetBoost(gpu, settings);
             
-            return _boost != null && ((IADLXSwitchableFeature)new BoostFeature(_boost)).IsSupported();
+            return _boost != null && new BoostFeature(_boost).IsSupported();
         }
 
         public static bool GetImageSharpeningEnabled(IADLXGPU gpu, IADLX3DSettingsServices settings)
         {
             var _iss =  GetImageSharpening(gpu, settings);
             
-            return _iss != null && ((IADLXSwitchableFeature)new ImageSharpeningFeature(_iss)).IsEnabled();
+            return _iss != null && new ImageSharpeningFeature(_iss).IsEnabled();
         }
 
         public static bool SetImageSharpening(IADLXGPU gpu, IADLX3DSettingsServices settings, bool newValue)
         {
             var _iss =  GetImageSharpening(gpu, settings);
             
-            return _iss != null && ((IADLXSwitchableFeature)new ImageSharpeningFeature(_iss)).SetEnabled(newValue);
+            return _iss != null && new ImageSharpeningFeature(_iss).SetEnabled(newValue);
         }
         
         public static bool ImageSharpeningSupported(IADLXGPU gpu, IADLX3DSettingsServices settings)
         {
             var _iss =  GetImageSharpening(gpu, settings);
             
-            return _iss != null && ((IADLXSwitchableFeature)new ImageSharpeningFeature(_iss)).IsSupported();
+            return _iss != null && new ImageSharpeningFeature(_iss).IsSupported();
         }
 
         public static int? GetImageSharpeningSharpness(IADLXGPU gpu, IADLX3DSettingsServices settings)
@@ -306,7 +306,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
             if (_iss != null)
             {
                 ImageSharpeningFeature _issSharpness = new ImageSharpeningFeature(_iss);
-                return (int)_issSharpness.GetSharpness();
+                return _issSharpness.GetSharpness();
             }
             
             return 0;
