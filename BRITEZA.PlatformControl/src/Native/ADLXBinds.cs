@@ -216,8 +216,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
             
             if (_rsr != null)
             {
-                RSRFeature _rsrSharpness = new RSRFeature(_rsr);
-                return _rsrSharpness.GetSharpness(); 
+                return new RSRFeature(_rsr).GetSharpness(); 
             }
             
             return 0;
@@ -229,8 +228,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
             
             if (_rsr != null)
             {
-                RSRFeature _rsrSharpness = new RSRFeature(_rsr);
-                return _rsrSharpness.SetSharpness(sharpness); 
+                return new RSRFeature(_rsr).SetSharpness(sharpness); 
             }
             
             return false;
@@ -305,8 +303,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
 
             if (_iss != null)
             {
-                ImageSharpeningFeature _issSharpness = new ImageSharpeningFeature(_iss);
-                return _issSharpness.GetSharpness();
+                return new ImageSharpeningFeature(_iss).GetSharpness();
             }
             
             return 0;
@@ -318,8 +315,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
 
             if (_iss != null)
             {
-                ImageSharpeningFeature _issSharpness = new ImageSharpeningFeature(_iss);
-                return _issSharpness.SetSharpness(sharpness);
+                return new ImageSharpeningFeature(_iss).SetSharpness(sharpness);
             }
             
             return false;
