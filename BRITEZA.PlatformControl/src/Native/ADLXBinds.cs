@@ -17,8 +17,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
             SWIGTYPE_p_p_adlx__IADLX3DRadeonSuperResolution _rsrp = ADLX.new_RSRP_Ptr();
             try
             {
-                bool _rsrpSuccess = (_settings.GetRadeonSuperResolution(_rsrp) == ADLX_RESULT.ADLX_OK);
-                if (!_rsrpSuccess)
+                if (_settings.GetRadeonSuperResolution(_rsrp) != ADLX_RESULT.ADLX_OK)
                     return null;
                 
                 return ADLX.RSRP_Ptr_value(_rsrp);
@@ -39,8 +38,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
             SWIGTYPE_p_p_adlx__IADLX3DAMDFluidMotionFrames _afmfp = ADLX.new_AFMFP_Ptr();
             try
             {
-                bool _afmfSuccess = (_settings.GetAMDFluidMotionFrames(_afmfp) == ADLX_RESULT.ADLX_OK);
-                if (!_afmfSuccess)
+                if (_settings.GetAMDFluidMotionFrames(_afmfp) != ADLX_RESULT.ADLX_OK)
                     return null;
                 
                 return ADLX.AFMFP_Ptr_value(_afmfp);
@@ -63,8 +61,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
             {
                 var result = _settings.GetAntiLag(_gpu, _antilagp);
                 PlatformLog.Log($"[{AMDF_LOG}] Radeon Anti-Lag -> {result} ({(int)result})");
-                bool _antilagSuccess = result == ADLX_RESULT.ADLX_OK;
-                if (!_antilagSuccess)
+                if (result != ADLX_RESULT.ADLX_OK)
                     return null;
                 
                 return ADLX.AntiLagP_Ptr_value(_antilagp);
@@ -84,8 +81,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
             {
                 var result = _settings.GetBoost(_gpu, _boostp);
                 PlatformLog.Log($"[{AMDF_LOG}] Radeon Boost -> {result} ({(int)result})");
-                bool _boostSuccess = result == ADLX_RESULT.ADLX_OK;
-                if (!_boostSuccess)
+                if (result != ADLX_RESULT.ADLX_OK)
                     return null;
                 
                 return ADLX.BoostP_Ptr_value(_boostp);
@@ -108,8 +104,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
             {
                 var result = _settings.GetImageSharpening(_gpu, _iss);
                 PlatformLog.Log($"[{AMDF_LOG}] Image Sharpening -> {result} ({(int)result})");
-                bool _issSuccess = result == ADLX_RESULT.ADLX_OK;
-                if (!_issSuccess)
+                if (result != ADLX_RESULT.ADLX_OK)
                     return null;
                 
                 return ADLX.SharpeningP_Ptr_value(_iss);
