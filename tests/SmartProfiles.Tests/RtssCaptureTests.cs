@@ -92,4 +92,21 @@ public sealed class RtssCaptureTests : IDisposable
         idle.StartForProcessId(4103);
         Assert.False(idle.IsRunning);
     }
+
+    [Fact]
+    public async Task StopDuringAPoll_EndsTheCaptureOnce()
+    {
+        RTSSHost.Hook(4105, "game.exe");
+        using var capture = new RTSSSessionCapture(ShortCapture);
+        var ends = 0;
+        capture.OnProgress += _ => capture.Stop();
+        capture.OnCompleted += _ => Interlocked.Increment(ref ends);
+        capture.OnError += _ => Interlocked.Increment(ref ends);
+
+        capture.StartCapture();
+        await Task.Delay(200);
+
+        Assert.False(capture.IsRunning);
+        Assert.Equal(1, ends);
+    }
 }

@@ -168,25 +168,27 @@ namespace BRITEZA.PlatformControl.Performance
         {
             try
             {
+                AppEntry? app;
                 lock (_gate)
                 {
                     if (!_running) return;
-                    _currentApp = RTSSController.Instance.GetAppEntry(_target);
+                    app = _currentApp = RTSSController.Instance.GetAppEntry(_target);
                 }
 
-                if (_currentApp == null)
+                if (app == null)
                 {
                     StopWithError("RTSS process exited during session capture.");
                     return;
                 }
                 
-                AppendDeltaSamplesFromPmd(_currentApp);
+                AppendDeltaSamplesFromPmd(app);
 
+                var completed = false;
                 lock (_gate)
                 {
-                    _currentStatFrames = _currentApp.StatFrames;
-                    _currentStatTimeStart = _currentApp.StatTimeStart;
-                    _currentStatTimeEnd = _currentApp.StatTimeEnd;
+                    _currentStatFrames = app.StatFrames;
+                    _currentStatTimeStart = app.StatTimeStart;
+                    _currentStatTimeEnd = app.StatTimeEnd;
 
                     _lastPollUtc = DateTime.UtcNow;
 
@@ -195,16 +197,17 @@ namespace BRITEZA.PlatformControl.Performance
                     p = Math.Clamp(p, 0, 1);
                     OnProgress?.Invoke(p);
 
-                    if (_lastPollUtc >= _captureEndUtc)
+                    if (_running && _lastPollUtc >= _captureEndUtc)
                     {
                         _running = false;
                         _pollTimer?.Dispose();
                         _pollTimer = null;
                         _currentApp = null;
+                        completed = true;
                     }
                 }
 
-                if (!_running)
+                if (completed)
                 {
                     RtssSessionCaptureResult result;
                     try
