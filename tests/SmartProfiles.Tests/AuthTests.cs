@@ -1,5 +1,6 @@
 using System.Text;
 using BRITEZA.PlatformControl.Auth;
+using BRITEZA.PlatformControl.Settings.Profiles;
 
 namespace SmartProfiles.Tests;
 
@@ -52,5 +53,34 @@ public class AuthTests
 
         Assert.Equal(DateTimeOffset.FromUnixTimeSeconds(1700000000).UtcDateTime, sessions.GetJwtExpiry(token));
         Assert.Throws<FormatException>(() => sessions.GetJwtExpiry("header.payload"));
+    }
+}
+
+[Collection("Settings")]
+public class SignOutTests : IDisposable
+{
+    private readonly string _dir = Directory.CreateTempSubdirectory("signout").FullName;
+
+    public SignOutTests()
+    {
+        ProfilesStore.SetAppName(_dir);
+        ZDAppSettings.SetSettings(new AppSettings());
+        ProfileRuntime.InitializeFromExisting();
+    }
+
+    public void Dispose() => Directory.Delete(_dir, true);
+
+    [Fact]
+    public void Clear_AfterSteamSignIn_LeavesNoSteamUser()
+    {
+        var sessions = new SessionManager();
+        sessions.SetUserProfile("76561197960265729", "Player", "steam", "https://example.invalid/avatar.png");
+        Assert.True(sessions.IsSteam);
+
+        sessions.Clear(includingDisk: false);
+
+        Assert.False(sessions.IsSteam);
+        Assert.Null(sessions.Provider);
+        Assert.Null(sessions.AvatarUrl);
     }
 }

@@ -132,6 +132,9 @@ namespace BRITEZA.PlatformControl.Auth
 
             _linkedProviders = Array.Empty<string>();
             DisplayName      = null;
+            SteamId64        = null;
+            Provider         = null;
+            AvatarUrl        = null;
             if (includingDisk)
             {
                 TokenStore.Clear();
