@@ -47,6 +47,7 @@ public class ADLX
 
     public static SWIGTYPE_p_p_adlx__IADLX3DAntiLag new_AntiLagP_Ptr() => new(Alloc(), false);
     public static IADLX3DAntiLag AntiLagP_Ptr_value(SWIGTYPE_p_p_adlx__IADLX3DAntiLag p) => Target<IADLX3DAntiLag>(SWIGTYPE_p_p_adlx__IADLX3DAntiLag.getCPtr(p));
+    public static void delete_AntiLagP_Ptr(SWIGTYPE_p_p_adlx__IADLX3DAntiLag p) => Marshal.FreeHGlobal(SWIGTYPE_p_p_adlx__IADLX3DAntiLag.getCPtr(p).Handle);
 
     public static SWIGTYPE_p_p_adlx__IADLX3DBoost new_BoostP_Ptr() => new(Alloc(), false);
     public static IADLX3DBoost BoostP_Ptr_value(SWIGTYPE_p_p_adlx__IADLX3DBoost p) => Target<IADLX3DBoost>(SWIGTYPE_p_p_adlx__IADLX3DBoost.getCPtr(p));

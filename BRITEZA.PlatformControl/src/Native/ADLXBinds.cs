@@ -70,6 +70,11 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
             {
                 PlatformLog.LogError($"[{AMDF_LOG}][Error] Radeon Anti-Lag -> {ex.Message} {ex.StackTrace}");
             }
+            finally
+            {
+                ADLX.delete_AntiLagP_Ptr(_antilagp);
+                GC.KeepAlive(_settings);
+            }
 
             return null;
         }

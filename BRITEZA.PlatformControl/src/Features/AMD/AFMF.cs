@@ -26,6 +26,7 @@ public class AFMFFeature : IADLXSwitchableFeature
         var ptr = ADLX.new_boolP();
         var ret = _feature!.IsSupported(ptr);
         var res = ADLX.boolP_value(ptr);
+        ADLX.delete_boolP(ptr);
 
         PlatformLog.Log($"[ADLDIAG] AFMF.IsSupported res={res} ret={ret}");
         return ret == ADLX_RESULT.ADLX_OK && res;
@@ -37,7 +38,14 @@ public class AFMFFeature : IADLXSwitchableFeature
     public bool IsEnabled()
     {
         var ptr = ADLX.new_boolP();
-        return _feature!.IsEnabled(ptr) == ADLX_RESULT.ADLX_OK && ADLX.boolP_value(ptr);
+        try
+        {
+            return _feature!.IsEnabled(ptr) == ADLX_RESULT.ADLX_OK && ADLX.boolP_value(ptr);
+        }
+        finally
+        {
+            ADLX.delete_boolP(ptr);
+        }
     }
     /// <summary>
     /// Sets the AFMF feature state as enabled/disabled.

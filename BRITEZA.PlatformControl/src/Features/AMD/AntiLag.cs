@@ -24,7 +24,14 @@ public class AntiLagFeature : IADLXSwitchableFeature
     public bool IsSupported()
     {
         var ptr = ADLX.new_boolP();
-        return _feature.IsSupported(ptr) == ADLX_RESULT.ADLX_OK && ADLX.boolP_value(ptr);
+        try
+        {
+            return _feature.IsSupported(ptr) == ADLX_RESULT.ADLX_OK && ADLX.boolP_value(ptr);
+        }
+        finally
+        {
+            ADLX.delete_boolP(ptr);
+        }
     }
     /// <summary>
     /// Determines, if the Anti-Lag feature has enabled state or not.
@@ -33,7 +40,14 @@ public class AntiLagFeature : IADLXSwitchableFeature
     public bool IsEnabled()
     {
         var ptr = ADLX.new_boolP();
-        return _feature.IsEnabled(ptr) == ADLX_RESULT.ADLX_OK && ADLX.boolP_value(ptr);
+        try
+        {
+            return _feature.IsEnabled(ptr) == ADLX_RESULT.ADLX_OK && ADLX.boolP_value(ptr);
+        }
+        finally
+        {
+            ADLX.delete_boolP(ptr);
+        }
     }
     /// <summary>
     /// Sets the Anti-Lag feature state as enabled/disabled.

@@ -25,7 +25,14 @@ public class BoostFeature : IADLXSwitchableFeature
     public bool IsSupported()
     {
         var ptr = ADLX.new_boolP();
-        return _feature.IsSupported(ptr) == ADLX_RESULT.ADLX_OK && ADLX.boolP_value(ptr);
+        try
+        {
+            return _feature.IsSupported(ptr) == ADLX_RESULT.ADLX_OK && ADLX.boolP_value(ptr);
+        }
+        finally
+        {
+            ADLX.delete_boolP(ptr);
+        }
     }
     /// <summary>
     /// Determines, if the Boost feature has enabled state or not.
@@ -34,7 +41,14 @@ public class BoostFeature : IADLXSwitchableFeature
     public bool IsEnabled()
     {
         var ptr = ADLX.new_boolP();
-        return _feature.IsEnabled(ptr) == ADLX_RESULT.ADLX_OK && ADLX.boolP_value(ptr);
+        try
+        {
+            return _feature.IsEnabled(ptr) == ADLX_RESULT.ADLX_OK && ADLX.boolP_value(ptr);
+        }
+        finally
+        {
+            ADLX.delete_boolP(ptr);
+        }
     }
     /// <summary>
     /// Sets the Boost feature state as enabled/disabled.

@@ -24,7 +24,14 @@ public class ImageSharpeningFeature: IADLXSwitchableFeature
     public bool IsSupported()
     {
         var ptr = ADLX.new_boolP();
-        return _feature.IsSupported(ptr) == ADLX_RESULT.ADLX_OK && ADLX.boolP_value(ptr);
+        try
+        {
+            return _feature.IsSupported(ptr) == ADLX_RESULT.ADLX_OK && ADLX.boolP_value(ptr);
+        }
+        finally
+        {
+            ADLX.delete_boolP(ptr);
+        }
     }
     /// <summary>
     /// Determines, if the Image Sharpening feature has enabled state or not.
@@ -33,7 +40,14 @@ public class ImageSharpeningFeature: IADLXSwitchableFeature
     public bool IsEnabled()
     {
         var ptr = ADLX.new_boolP();
-        return _feature.IsEnabled(ptr) == ADLX_RESULT.ADLX_OK && ADLX.boolP_value(ptr);
+        try
+        {
+            return _feature.IsEnabled(ptr) == ADLX_RESULT.ADLX_OK && ADLX.boolP_value(ptr);
+        }
+        finally
+        {
+            ADLX.delete_boolP(ptr);
+        }
     }
     /// <summary>
     /// Sets the RIS feature state as enabled/disabled.
@@ -53,12 +67,19 @@ public class ImageSharpeningFeature: IADLXSwitchableFeature
     public int GetSharpness()
     {
         var p = ADLX.new_intP();
-        if (_feature.GetSharpness(p) == ADLX_RESULT.ADLX_OK)
+        try
         {
-            return ADLX.intP_value(p);
+            if (_feature.GetSharpness(p) == ADLX_RESULT.ADLX_OK)
+            {
+                return ADLX.intP_value(p);
+            }
+            else
+                return -1;
         }
-        else
-            return -1;
+        finally
+        {
+            ADLX.delete_intP(p);
+        }
     }
     /// <summary>
     /// Sets the sharpening intensity level.
