@@ -79,6 +79,7 @@ namespace BRITEZA.PlatformControl.Performance
             CalculateTDPLimits();
         }
         private static DateTime _lastTime = DateTime.MinValue;
+        private static volatile bool _renderDeferred = false;
         private static readonly TimeSpan Interval = TimeSpan.FromMilliseconds(300);
 
         public static async Task StartAsync(CancellationToken ct = default)
@@ -246,7 +247,12 @@ namespace BRITEZA.PlatformControl.Performance
 
             if (DateTime.Now - _lastTime < Interval)
             {
-                PlatformLog.Log(CLASSNAME + "  - >  Setting TDP  discarted in 300 mls");
+                PlatformLog.Log(CLASSNAME + "  - >  Setting TDP  deferred by 300 mls");
+                if (!_renderDeferred)
+                {
+                    _renderDeferred = true;
+                    Task.Delay(Interval).ContinueWith(_ => { _renderDeferred = false; RenderTDP(); });
+                }
                 return;
             }
 
