@@ -130,6 +130,7 @@ namespace BRITEZA.PlatformControl.Hardware.GPU
 			// 标记为未初始化
 			IsInitialized = false;
 			_metaInitDone = false;
+			_runtimeInitDone = false;
 			PlatformLog.Log("PlatformControll 被停止");
 		}
 

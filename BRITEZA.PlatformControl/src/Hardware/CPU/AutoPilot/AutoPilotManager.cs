@@ -159,6 +159,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
             if (processor == null)
             {
                 PlatformLog.Log(ha.ir.G() + PROCESSADOR + ha.ir.da());
+                initInProgress = false;
                 return;
             }
 
@@ -255,7 +256,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
                 PlatformLog.Log(ha.ir.G() + PROCESSADOR + ha.ir.dF() + CurrentRefreshRate + ha.ir.df() + ProfileRuntime.Global.CurrentFPSTarget); // Mostrar log dos valores atuais
                 StartedAutoPilot = true;
                 GameCantReachFPS = false;
-                aiTargetTDP = 0;
+                aiTargetTDP = tdpMid;
                 lastAIChangedTDP = 0;
                 previousAverageFpsRead = 0;
                 lastTdpAvailabilityHighDuringGameCantReach = 0;
@@ -570,8 +571,8 @@ namespace BRITEZA.PlatformControl.AutoPilot
                 if (isInStreaming && aiTDP == tdpMin)
                 {
                     var silentTDP = PerformanceManager.GetSilentValues();
-                    PerformanceManager.SetTDP(aiTDP);
                     aiTDP = silentTDP[0];
+                    PerformanceManager.SetTDP(aiTDP);
                 }
 
                 if (!RTSSController.Instance.IsHooked)
