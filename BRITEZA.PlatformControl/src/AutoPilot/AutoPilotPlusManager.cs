@@ -345,6 +345,7 @@ namespace BRITEZA.PlatformControl.AutoPilot
                         regPath.Replace(AppConstants.RegistryHKCUPrefix, AppConstants.EmptyFallback));
                 }
                 gameLaunched = (key != null);
+                key?.Dispose();
             }
             else {
                 PlatformLog.Log($"[{sourceName}]   进入文件检测路径");

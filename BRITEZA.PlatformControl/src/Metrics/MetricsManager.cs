@@ -227,7 +227,10 @@ public sealed class MetricsManager : IDisposable
                     return (int)(Convert.ToInt64(o["RemainingCapacity"]) * 100 / Convert.ToInt64(full["FullChargedCapacity"]));
             }
         }
-        catch { }
+        catch (Exception ex)
+        {
+            PlatformLog.LogError($"[{_logTag}] ❌ Battery level could not be read: {ex.Message}");
+        }
 
         return -1;
     }

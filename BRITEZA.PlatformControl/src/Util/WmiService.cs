@@ -13,8 +13,9 @@ namespace BRITEZA.PlatformControl.Util
 			try
 			{
 				using var searcher = Invariant(scope, query);
-				var results = await Task.Run(() => searcher.Get().Cast<ManagementObject>()).ConfigureAwait(false);
-				return results.Any();
+				using var results = await Task.Run(() => searcher.Get()).ConfigureAwait(false);
+				using var first = results.Cast<ManagementObject>().FirstOrDefault();
+				return first != null;
 			}
 			catch
 			{
@@ -45,8 +46,8 @@ namespace BRITEZA.PlatformControl.Util
 			try
 			{
 				using var searcher = Invariant(scope, query);
-				var instance = await Task.Run(() => searcher.Get().Cast<ManagementObject>()).ConfigureAwait(false);
-				var mo = instance.FirstOrDefault();
+				using var instance = await Task.Run(() => searcher.Get()).ConfigureAwait(false);
+				using var mo = instance.Cast<ManagementObject>().FirstOrDefault();
 				if (mo is null)
 					return;
 

@@ -54,9 +54,11 @@ namespace SybeTix.Util
             var (searcher, collection) = queryMap[key];
             collection ??= searcher.Get();
 
-            string result = collection.Cast<ManagementObject>()
-                                      .Select(m => m[property]?.ToString())
-                                      .FirstOrDefault(v => !string.IsNullOrEmpty(v)) ?? string.Empty;
+            string result;
+            using (collection)
+                result = collection.Cast<ManagementObject>()
+                                   .Select(m => { using (m) return m[property]?.ToString(); })
+                                   .FirstOrDefault(v => !string.IsNullOrEmpty(v)) ?? string.Empty;
 
             // 3. Update cache and persist ONLY if a valid value was found
             if (!string.IsNullOrEmpty(result))
